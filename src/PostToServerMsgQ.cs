@@ -249,9 +249,9 @@ namespace FenbeRex.AgentWorker.Network
 			{
 				lock(m_Guard)
 				{
-					// The check is Count > 100, so the queue holds at most 101 messages. Any
+					// The check is Count >= 100, so the queue holds at most 100 messages. Any
 					// message beyond that is logged and thrown away, not queued.
-					if (m_MainMsgQueue.Count > 100)
+					if (m_MainMsgQueue.Count >= 100)
 					{
 						string szSysMsgPlusErrMsg = string.Format("Error:Number of elements in m_MainMsgQueue has been exceeded:{0}", 100);
 						Log4cplus.ERROR_LogMessage(szSysMsgPlusErrMsg);
