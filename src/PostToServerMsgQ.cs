@@ -437,6 +437,18 @@ namespace FenbeRex.AgentWorker.Network
 							// The response from the failed attempt is cleared so it cannot reach
 							// the callback.
 							szResponse = null;
+							if (pDequeuedObj.m_AddRdsNameToUrlTail == true)
+							{
+								string sszFullUrlResult = string.Empty;
+								bRc = AddRdsNameParameterToUrlTail(szFullUrl, m_pCurrentServerRDSConf.m_CurrentRdsName, ref sszFullUrlResult);
+								if (bRc == false)
+								{
+									string szSysMsgPlusErrMsg1 = string.Format("Error:Failed in adding RdsName parameter \"{0}\"= {1}", "RdsName", m_pCurrentServerRDSConf.m_CurrentRdsName);
+									Log4cplus.ERROR_LogMessage(szSysMsgPlusErrMsg1);
+									break;
+								}
+								szFullUrl = sszFullUrlResult;
+							}
 							szLogMessage = string.Format("Info: Connection to {0}\nCurrent server proxy address = {1}\nCurrent server proxy port = {2}"+
 								"\nCurrent server proxy user name = {3}\nUse rds conf = {4}\nUse rds message = {5}\nPost method = {6}\nGet method = {7} ",
 								szFullUrl,  m_pNetWorkparams.ProxyAddress, m_pNetWorkparams.ProxyPort,m_pNetWorkparams.ProxyUserName,
@@ -458,18 +470,6 @@ namespace FenbeRex.AgentWorker.Network
 							}
 							else
 							{
-								if (pDequeuedObj.m_AddRdsNameToUrlTail == true)
-								{
-									string sszFullUrlResult = string.Empty;
-									bRc = AddRdsNameParameterToUrlTail(szFullUrl, m_pCurrentServerRDSConf.m_CurrentRdsName, ref sszFullUrlResult);
-									if (bRc == false)
-									{
-										string szSysMsgPlusErrMsg1 = string.Format("Error:Failed in adding RdsName parameter \"{0}\"= {1}", "RdsName", m_pCurrentServerRDSConf.m_CurrentRdsName);
-										Log4cplus.ERROR_LogMessage(szSysMsgPlusErrMsg1);
-										break;
-									}
-									szFullUrl = sszFullUrlResult;
-								}
 								//clean the RDS url since it is not reachable
 								m_pCurrentServerRDSConf.m_UseRds = false;
 								m_ForceCheckRDS = true;

@@ -98,13 +98,14 @@ namespace FenbeRex.AgentWorker.Network.Tests
         }
 
         [Fact]
-        public void WithTheRelayUnreachableAMessageGoesToTheServer()
+        public void WithTheRelayUnreachableAMessageGoesToTheServerWithTheRelaysName()
         {
             StartQueue(m_ServerUrl, ClosedUrl());
             HwImplPostStructure l_oMessage = Message("?action=report", true);
             l_oMessage.m_bUseRds = true;
+            l_oMessage.m_AddRdsNameToUrlTail = true;
             m_Queue.Enqueue(l_oMessage);
-            Assert.Equal("True POST /AgentServlet?action=report <report/>", NextCallback());
+            Assert.Equal("True POST /AgentServlet?action=report&RdsName=relay%201 <report/>", NextCallback());
         }
 
         [Fact]
