@@ -29,8 +29,8 @@ namespace FenbeRex.AgentWorker.Network
             }
             catch (Exception e)
             {
-                string municationLog = String.Format("Exception: Occurred errCode {0}, System Description {1}", Marshal.GetLastWin32Error(), e.Message);
-                Log4cplus.ERROR_LogMessage(municationLog);
+                string communicationLog = String.Format("Exception: Occurred errCode {0}, System Description {1}", Marshal.GetLastWin32Error(), e.Message);
+                Log4cplus.ERROR_LogMessage(communicationLog);
                 retVal = false;
             }
             Log4cplus.DEBUG_LogMessage("Leave");

@@ -37,12 +37,8 @@ namespace FenbeRex.AgentWorker.Network
             bool retVal = true;
             HttpWebRequest myWebRequest;
             HttpWebResponse myresponse = null;
-            string municationLog;
-            string municationLog2;
-            string municationLog3;
+            string communicationLog;
             bool bBufferIsNull;
-            string municationLog4;
-            string municationLog7;
 
             try
             {
@@ -62,16 +58,16 @@ namespace FenbeRex.AgentWorker.Network
                 retVal = ConfigureInnerTimeout(ref myWebRequest);
                 if (!retVal)
                 {
-                    municationLog = String.Format("Error: in function ConfigureInnerTimeout");
-                    Log4cplus.ERROR_LogMessage(municationLog);
+                    communicationLog = String.Format("Error: in function ConfigureInnerTimeout");
+                    Log4cplus.ERROR_LogMessage(communicationLog);
                     return retVal;
                 }
                 retVal = ApplyProxySettingIfNeeded(myWebRequest, a_pNetworkParameters);
                 if (!retVal)
                 {
-                    municationLog2 = String.Format("Error: Failed to  apply proxy setting ProxyUrl {0}, ProxyPort = {1}",
+                    communicationLog = String.Format("Error: Failed to  apply proxy setting ProxyUrl {0}, ProxyPort = {1}",
                                                         a_pNetworkParameters.ProxyAddress, a_pNetworkParameters.ProxyPort);
-                    Log4cplus.ERROR_LogMessage(municationLog2);
+                    Log4cplus.ERROR_LogMessage(communicationLog);
                     return retVal;
                 }
                 // GetRequestStream opens the connection, so proxy, timeout or connection failures
@@ -81,10 +77,10 @@ namespace FenbeRex.AgentWorker.Network
                     // This is always false here, since a null buffer has already thrown at
                     // ContentLength.
                     bBufferIsNull = a_pBuffer == null;
-                    municationLog3 = String.Format("Info: Url:{0} ProxyUrl:{1} ProxyPort:{2} Is Buffer:{3} ",URLNoProxy,
+                    communicationLog = String.Format("Info: Url:{0} ProxyUrl:{1} ProxyPort:{2} Is Buffer:{3} ",URLNoProxy,
                                                     a_pNetworkParameters.ProxyAddress,
                                                     a_pNetworkParameters.ProxyPort,!bBufferIsNull);
-                    Log4cplus.INFO_LogMessage(municationLog3);
+                    Log4cplus.INFO_LogMessage(communicationLog);
                     streamTowriteRequest.Write(a_pBuffer, 0, a_pBuffer.Length);
                     streamTowriteRequest.Flush();
                     streamTowriteRequest.Close();
@@ -100,16 +96,16 @@ namespace FenbeRex.AgentWorker.Network
                     responseString = streamReader.ReadToEnd();
                     pResponse = responseString;
                 }
-                municationLog4 = String.Format("Info: Server response {0}", pResponse);
-                Log4cplus.INFO_LogMessage(municationLog4);
+                communicationLog = String.Format("Info: Server response {0}", pResponse);
+                Log4cplus.INFO_LogMessage(communicationLog);
             }
             
             catch (Exception e)
             {
                 // GetLastWin32Error reflects the last P/Invoke set-error call on this thread, not
                 // necessarily this exception. e.Message is the meaningful part.
-                municationLog7 = String.Format("Exception: Occurred errCode {0}, System Description {1}", Marshal.GetLastWin32Error(), e.Message);
-                Log4cplus.ERROR_LogMessage(municationLog7);
+                communicationLog = String.Format("Exception: Occurred errCode {0}, System Description {1}", Marshal.GetLastWin32Error(), e.Message);
+                Log4cplus.ERROR_LogMessage(communicationLog);
                 retVal = false;
             }
 
@@ -126,7 +122,7 @@ namespace FenbeRex.AgentWorker.Network
             HttpWebRequest myWebRequest = null;
             HttpWebResponse myresponse = null;
             Stopwatch sw = null;
-            string municationLog;
+            string communicationLog;
 
             try
             {
@@ -137,8 +133,8 @@ namespace FenbeRex.AgentWorker.Network
                 if (myWebRequest == null)
                 {
                     retVal = false;
-                    municationLog = String.Format("Failed :HttpWebRequest.Create");
-                    Log4cplus.ERROR_LogMessage(municationLog);
+                    communicationLog = String.Format("Failed :HttpWebRequest.Create");
+                    Log4cplus.ERROR_LogMessage(communicationLog);
                     return retVal;
                 }
                 myWebRequest.Method = "GET";
@@ -148,15 +144,15 @@ namespace FenbeRex.AgentWorker.Network
                 retVal = ConfigureInnerTimeout(ref myWebRequest);
                 if (!retVal)
                 {
-                    municationLog = String.Format("Error: in function ConfigureInnerTimeout");
-                    Log4cplus.ERROR_LogMessage(municationLog);
+                    communicationLog = String.Format("Error: in function ConfigureInnerTimeout");
+                    Log4cplus.ERROR_LogMessage(communicationLog);
                     return retVal;
                 }
                 retVal = ApplyProxySettingIfNeeded(myWebRequest, a_pNetworkParameters);
                 if (!retVal)
                 {
-                    municationLog = String.Format("Failed :ApplyProxySettingIfNeeded");
-                    Log4cplus.ERROR_LogMessage(municationLog);
+                    communicationLog = String.Format("Failed :ApplyProxySettingIfNeeded");
+                    Log4cplus.ERROR_LogMessage(communicationLog);
                     return retVal;
                 }
                 // Timing covers only the response wait and body read, not request setup.
@@ -174,10 +170,10 @@ namespace FenbeRex.AgentWorker.Network
             }
             catch (Exception e)
             {
-                municationLog = String.Format("error Code {0},exception Description {1}", 
+                communicationLog = String.Format("error Code {0},exception Description {1}", 
                                                         Marshal.GetLastWin32Error(), 
                                                             e.Message);
-                Log4cplus.ERROR_LogMessage(municationLog);
+                Log4cplus.ERROR_LogMessage(communicationLog);
                 retVal = false;
             }
             finally
@@ -195,10 +191,10 @@ namespace FenbeRex.AgentWorker.Network
                     TimeSpan ts = sw.Elapsed;
                     // The last field is hundredths of a second, for example 1234 ms becomes
                     // 00:00:01.23.
-                    municationLog = String.Format("Info: GetRequest elapsed time  {0:00}:{1:00}:{2:00}.{3:00}",
+                    communicationLog = String.Format("Info: GetRequest elapsed time  {0:00}:{1:00}:{2:00}.{3:00}",
                                                                          ts.Hours, ts.Minutes, ts.Seconds,
                                                                          ts.Milliseconds / 10);
-                    Log4cplus.INFO_LogMessage(municationLog);
+                    Log4cplus.INFO_LogMessage(communicationLog);
                 }
             }
             return retVal;
@@ -210,7 +206,7 @@ namespace FenbeRex.AgentWorker.Network
         private bool ApplyProxySettingIfNeeded(HttpWebRequest myWebRequest,NetworkParameters a_pNetworkParameters)
         {
             bool retVal = true;
-            string municationLog = string.Empty;
+            string communicationLog = string.Empty;
             ExamineProxyAvailabilityHelper l_oExamineProxyAvailabilityHelper = null;
             IWebProxy lBuildProxyObject = null;
             try
@@ -219,8 +215,8 @@ namespace FenbeRex.AgentWorker.Network
                 retVal = l_oExamineProxyAvailabilityHelper.BuildProxyObjectHelper(a_pNetworkParameters, ref lBuildProxyObject);
                 if (!retVal)
                 {
-                    municationLog = String.Format("Error: Failed build proxy object");
-                    Log4cplus.ERROR_LogMessage(municationLog);
+                    communicationLog = String.Format("Error: Failed build proxy object");
+                    Log4cplus.ERROR_LogMessage(communicationLog);
                     retVal = false;
                     return retVal;
                 }
@@ -228,8 +224,8 @@ namespace FenbeRex.AgentWorker.Network
             }
             catch (Exception e)
             {
-                municationLog = String.Format("Exception: Occurred errCode {0}, System Description {1}", Marshal.GetLastWin32Error(), e.Message);
-                Log4cplus.ERROR_LogMessage(municationLog);
+                communicationLog = String.Format("Exception: Occurred errCode {0}, System Description {1}", Marshal.GetLastWin32Error(), e.Message);
+                Log4cplus.ERROR_LogMessage(communicationLog);
                 retVal = false;
             }
             return retVal;
@@ -250,7 +246,7 @@ namespace FenbeRex.AgentWorker.Network
         protected bool ConfigureInnerTimeout(ref HttpWebRequest l_oHttpWebRequest)
         {
             bool retVal = true;
-            string municationLog;
+            string communicationLog;
             try
             {
                 Log4cplus.DEBUG_LogMessage("Enter");
@@ -263,17 +259,17 @@ namespace FenbeRex.AgentWorker.Network
                 }
                 // The log is built before the assignment so that it records the request's prior
                 // timeout next to the new one.
-                municationLog = String.Format("http inner timeout default timeout {0} agent timeout configured to: {1}",
+                communicationLog = String.Format("http inner timeout default timeout {0} agent timeout configured to: {1}",
                                                 l_oHttpWebRequest.Timeout, this.m_HttpTimeOut);
 
                 l_oHttpWebRequest.Timeout = this.m_HttpTimeOut;
-                Log4cplus.DEBUG_LogMessage(municationLog);
+                Log4cplus.DEBUG_LogMessage(communicationLog);
             }
             catch (Exception e)
             {
-                municationLog = String.Format("Exception: Occurred error Code {0}, System Description {1})",
+                communicationLog = String.Format("Exception: Occurred error Code {0}, System Description {1})",
                                                  Marshal.GetLastWin32Error(), e.Message);
-                Log4cplus.ERROR_LogMessage(municationLog);
+                Log4cplus.ERROR_LogMessage(communicationLog);
                 retVal = false;
             }
             Log4cplus.DEBUG_LogMessage("Leave");
