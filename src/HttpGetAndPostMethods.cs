@@ -38,7 +38,6 @@ namespace FenbeRex.AgentWorker.Network
             HttpWebRequest myWebRequest;
             HttpWebResponse myresponse = null;
             string communicationLog;
-            bool bBufferIsNull;
 
             try
             {
@@ -74,12 +73,11 @@ namespace FenbeRex.AgentWorker.Network
                 // surface here and go to the catch.
                 using (Stream streamTowriteRequest = myWebRequest.GetRequestStream())
                 {
-                    // This is always false here, since a null buffer has already thrown at
+                    // a_pBuffer is never null here, since a null buffer has already thrown at
                     // ContentLength.
-                    bBufferIsNull = a_pBuffer == null;
                     communicationLog = String.Format("Info: Url:{0} ProxyUrl:{1} ProxyPort:{2} Is Buffer:{3} ",URLNoProxy,
                                                     a_pNetworkParameters.ProxyAddress,
-                                                    a_pNetworkParameters.ProxyPort,!bBufferIsNull);
+                                                    a_pNetworkParameters.ProxyPort,a_pBuffer != null);
                     Log4cplus.INFO_LogMessage(communicationLog);
                     streamTowriteRequest.Write(a_pBuffer, 0, a_pBuffer.Length);
                     streamTowriteRequest.Flush();
@@ -88,13 +86,10 @@ namespace FenbeRex.AgentWorker.Network
                 // Status codes of 400 and above throw WebException here, so the caller sees false
                 // instead of an error body.
                 myresponse = (HttpWebResponse)myWebRequest.GetResponse();
-                
-                String responseString = null;
 
                 using (StreamReader streamReader = new StreamReader(myresponse.GetResponseStream()))
                 {
-                    responseString = streamReader.ReadToEnd();
-                    pResponse = responseString;
+                    pResponse = streamReader.ReadToEnd();
                 }
                 communicationLog = String.Format("Info: Server response {0}", pResponse);
                 Log4cplus.INFO_LogMessage(communicationLog);

@@ -168,7 +168,6 @@ namespace FenbeRex.AgentWorker.Network
 									"Decription:{0}\nurlTail:{1}\nServletName:{2}", pDequeuedObj.m_ActionDescription, pDequeuedObj.m_UrlTail, pDequeuedObj.m_ServletName);
 								Log4cplus.INFO_LogMessage(strLogMsg);
 							}
-							HttpGetAndPostMethods pHttpPostReq = new HttpGetAndPostMethods();
 							// The configuration is refreshed before the URL is built, so a relay
 							// change takes effect from the next message on.
 							CheckAndCopyNewHttpServerUrl();
@@ -367,8 +366,8 @@ namespace FenbeRex.AgentWorker.Network
 							bRc = AddRdsNameParameterToUrlTail(szFullUrl, m_pCurrentServerRDSConf.m_CurrentRdsName, ref sszFullUrlResult);
 							if (bRc == false)
 							{
-								string szSysMsgPlusErrMsg1 = string.Format("Error:Failed in adding RdsName parameter \"{0}\"= {1}", "RdsName", m_pCurrentServerRDSConf.m_CurrentRdsName);
-								Log4cplus.ERROR_LogMessage(szSysMsgPlusErrMsg1);
+								szSysMsgPlusErrMsg = string.Format("Error:Failed in adding RdsName parameter \"{0}\"= {1}", "RdsName", m_pCurrentServerRDSConf.m_CurrentRdsName);
+								Log4cplus.ERROR_LogMessage(szSysMsgPlusErrMsg);
 								break;
 							}
 							szFullUrl = sszFullUrlResult;
@@ -427,8 +426,8 @@ namespace FenbeRex.AgentWorker.Network
 						// the main server itself is only logged.
 						if (m_pCurrentServerRDSConf.m_UseRds == true)
 						{
-							string szTmp = string.Format("Error:Trying to flip from RDS to Fenberex Server");
-							Log4cplus.ERROR_LogMessage(szTmp);
+							szLogMessage = string.Format("Error:Trying to flip from RDS to Fenberex Server");
+							Log4cplus.ERROR_LogMessage(szLogMessage);
 							szFullUrl = String.Format("{0}/{1}{2}",
 								m_pFenbeRexServerConf.CurrentParameters.URL,  //Server or Rds url
 								pDequeuedObj.m_ServletName,			// servelt name and url tail - come from the message
@@ -443,8 +442,8 @@ namespace FenbeRex.AgentWorker.Network
 								bRc = AddRdsNameParameterToUrlTail(szFullUrl, m_pCurrentServerRDSConf.m_CurrentRdsName, ref sszFullUrlResult);
 								if (bRc == false)
 								{
-									string szSysMsgPlusErrMsg1 = string.Format("Error:Failed in adding RdsName parameter \"{0}\"= {1}", "RdsName", m_pCurrentServerRDSConf.m_CurrentRdsName);
-									Log4cplus.ERROR_LogMessage(szSysMsgPlusErrMsg1);
+									szSysMsgPlusErrMsg = string.Format("Error:Failed in adding RdsName parameter \"{0}\"= {1}", "RdsName", m_pCurrentServerRDSConf.m_CurrentRdsName);
+									Log4cplus.ERROR_LogMessage(szSysMsgPlusErrMsg);
 									break;
 								}
 								szFullUrl = sszFullUrlResult;
@@ -517,15 +516,13 @@ namespace FenbeRex.AgentWorker.Network
 		{
 			bool bRc = true;
 			string szSysMsgPlusErrMsg = string.Empty;
-			string szNoteMsg = string.Empty;
 			string szInfoMsg = string.Empty;
 
 			try
 			{
 				Log4cplus.DEBUG_LogMessage("Enter");
 				szCurrentUrlOut = string.Empty;
-				string szRdsNameToEncode = szRDSName;
-				if(string.IsNullOrEmpty(szRdsNameToEncode))
+				if(string.IsNullOrEmpty(szRDSName))
 				{
 					szInfoMsg = string.Format("Warn: RDS Name was Encoded as null");
 					Log4cplus.WARN_LogMessage(szInfoMsg);
@@ -533,15 +530,15 @@ namespace FenbeRex.AgentWorker.Network
 
 				// Uri.EscapeDataString throws on null. A null name therefore ends up in the catch
 				// and returns false. An empty name is appended as an empty value.
-				string szRdsNameEncoded = Uri.EscapeDataString(szRdsNameToEncode);
+				string szRdsNameEncoded = Uri.EscapeDataString(szRDSName);
 
 				szCurrentUrlOut =  string.Format("{0}&{1}={2}", szCurrentUrl, "RdsName", szRdsNameEncoded);
 			}
 			catch(Exception e)
 			{
-				string szSysMsgPlusErrMsg1 = string.Format("Exception occurred, System Error {0}, System Description {1}",
+				szSysMsgPlusErrMsg = string.Format("Exception occurred, System Error {0}, System Description {1}",
 					Marshal.GetLastWin32Error(), e.Message);
-				Log4cplus.ERROR_LogMessage(szSysMsgPlusErrMsg1);
+				Log4cplus.ERROR_LogMessage(szSysMsgPlusErrMsg);
 				bRc = false;
 			}
 			Log4cplus.DEBUG_LogMessage("Leave");
@@ -560,11 +557,11 @@ namespace FenbeRex.AgentWorker.Network
 				{
 					if(bSuccess)
 					{
-						pDequeuedObj.PostFinalizeOperationDelegate((object)pResponse, bSuccess);
+						pDequeuedObj.PostFinalizeOperationDelegate(pResponse, bSuccess);
 					}
 					else
 					{
-						pDequeuedObj.PostFinalizeOperationDelegate((object)String.Empty, bSuccess);
+						pDequeuedObj.PostFinalizeOperationDelegate(String.Empty, bSuccess);
 					}
 				}
 			}
