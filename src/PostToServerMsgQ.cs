@@ -143,16 +143,16 @@ namespace FenbeRex.AgentWorker.Network
 						// The disable flag is read again for every message, so a change takes
 						// effect from the next message on. "Y", "1" and "YES" are matched in any
 						// letter case. Any other value counts as enabled.
-						string strCondition = CSingleton<AgentConfig>.CreateInstance().m_AgentCommunication.m_oAgentSettingsConfig.DisableAgent;
-						string strConditionUpper = strCondition.ToUpper();
-						bool bConditionIsTrue = (strConditionUpper == "Y" ||
-												strConditionUpper == "1" ||
-												strConditionUpper == "YES");
+						string strDisableAgent = CSingleton<AgentConfig>.CreateInstance().m_AgentCommunication.m_oAgentSettingsConfig.DisableAgent;
+						string strDisableAgentUpper = strDisableAgent.ToUpper();
+						bool bAgentDisabled = (strDisableAgentUpper == "Y" ||
+												strDisableAgentUpper == "1" ||
+												strDisableAgentUpper == "YES");
 
 						// A disabled client drops the message without sending it and without
 						// calling its callback. Only messages marked for forced sending get
 						// through.
-						if(bConditionIsTrue && !pDequeuedObj.m_bForceSendRequestInDisableAgentState)
+						if(bAgentDisabled && !pDequeuedObj.m_bForceSendRequestInDisableAgentState)
 						{
 							string strLogMsg = string.Format(
 								"Info: Agent is disabled the message will not be posted:\n" +
@@ -161,7 +161,7 @@ namespace FenbeRex.AgentWorker.Network
 						}
 						else
 						{
-							if(bConditionIsTrue && pDequeuedObj.m_bForceSendRequestInDisableAgentState)
+							if(bAgentDisabled && pDequeuedObj.m_bForceSendRequestInDisableAgentState)
 							{
 								string strLogMsg = string.Format(
 									"Info: Agent is in disabled  mode but the message is labled as must sent therefore message will be delivered :\n" +
@@ -330,7 +330,7 @@ namespace FenbeRex.AgentWorker.Network
 					bool bUseRdsConf = CSingleton<HttpGetReqHandler>.CreateInstance().UseRds;
 					bool bIsConfigRead = CSingleton<HttpGetReqHandler>.CreateInstance().ReadHttpConf;
 					string szFullUrl = String.Empty;
-					NetworkParameters m_pNetWorkparams = null;
+					NetworkParameters pNetworkParams = null;
 
 					try
 					{
@@ -346,7 +346,7 @@ namespace FenbeRex.AgentWorker.Network
 							//prepare the network parameters object from the pCurrentServerRDSConf
 
 
-							m_pNetWorkparams = m_pCurrentServerRDSConf.CurrentParameters;
+							pNetworkParams = m_pCurrentServerRDSConf.CurrentParameters;
 						}
 						else
 						{
@@ -354,7 +354,7 @@ namespace FenbeRex.AgentWorker.Network
 								m_pFenbeRexServerConf.CurrentParameters.URL,  //Server or Rds url
 								pDequeuedObj.m_ServletName,			// servelt name and url tail - come from the message
 								pDequeuedObj.m_UrlTail);
-							m_pNetWorkparams = m_pFenbeRexServerConf.CurrentParameters;
+							pNetworkParams = m_pFenbeRexServerConf.CurrentParameters;
 
 						}
 
@@ -394,18 +394,18 @@ namespace FenbeRex.AgentWorker.Network
 
 						szLogMessage = string.Format("Info: Connection to {0}\nCurrent server proxy address = {1}\nCurrent server proxy port = {2}"+
 							"\nCurrent Server Proxy User Name= {3}\nUseRdsConf = {4}\nUseRdsMessage = {5}\nPost Method = {6}\nGet Method = {7}",
-							szFullUrl,  m_pNetWorkparams.ProxyAddress, m_pNetWorkparams.ProxyPort,m_pNetWorkparams.ProxyUserName, m_pCurrentServerRDSConf.m_UseRds, 
+							szFullUrl,  pNetworkParams.ProxyAddress, pNetworkParams.ProxyPort,pNetworkParams.ProxyUserName, m_pCurrentServerRDSConf.m_UseRds, 
 							pDequeuedObj.m_bUseRds, pDequeuedObj.m_bPost, !pDequeuedObj.m_bPost);
 						Log4cplus.INFO_LogMessage(szLogMessage);
 
 						if(pDequeuedObj.m_bPost)
 						{
-							bRc = pHttpPostReq.PostToServer(szFullUrl, m_pNetWorkparams, 
+							bRc = pHttpPostReq.PostToServer(szFullUrl, pNetworkParams, 
 								pDequeuedObj.m_HandlerData, ref szResponse);
 						}
 						else
 						{
-							bRc = pHttpPostReq.GetRequest(szFullUrl, m_pNetWorkparams, ref szResponse);
+							bRc = pHttpPostReq.GetRequest(szFullUrl, pNetworkParams, ref szResponse);
 						}
 					}
 					catch(Exception e)
@@ -432,7 +432,7 @@ namespace FenbeRex.AgentWorker.Network
 								m_pFenbeRexServerConf.CurrentParameters.URL,  //Server or Rds url
 								pDequeuedObj.m_ServletName,			// servelt name and url tail - come from the message
 								pDequeuedObj.m_UrlTail);
-							m_pNetWorkparams = m_pFenbeRexServerConf.CurrentParameters;
+							pNetworkParams = m_pFenbeRexServerConf.CurrentParameters;
 							// The response from the failed attempt is cleared so it cannot reach
 							// the callback.
 							szResponse = null;
@@ -450,17 +450,17 @@ namespace FenbeRex.AgentWorker.Network
 							}
 							szLogMessage = string.Format("Info: Connection to {0}\nCurrent server proxy address = {1}\nCurrent server proxy port = {2}"+
 								"\nCurrent server proxy user name = {3}\nUse rds conf = {4}\nUse rds message = {5}\nPost method = {6}\nGet method = {7} ",
-								szFullUrl,  m_pNetWorkparams.ProxyAddress, m_pNetWorkparams.ProxyPort,m_pNetWorkparams.ProxyUserName,
+								szFullUrl,  pNetworkParams.ProxyAddress, pNetworkParams.ProxyPort,pNetworkParams.ProxyUserName,
 								m_pCurrentServerRDSConf.m_UseRds, pDequeuedObj.m_bUseRds, pDequeuedObj.m_bPost, !pDequeuedObj.m_bPost);
 							Log4cplus.INFO_LogMessage(szLogMessage);
 							if(pDequeuedObj.m_bPost)
 							{
-								bRc = pHttpPostReq.PostToServer(szFullUrl, m_pNetWorkparams, 
+								bRc = pHttpPostReq.PostToServer(szFullUrl, pNetworkParams, 
 									pDequeuedObj.m_HandlerData, ref szResponse);
 							}
 							else
 							{
-								bRc = pHttpPostReq.GetRequest(szFullUrl, m_pNetWorkparams, ref szResponse);
+								bRc = pHttpPostReq.GetRequest(szFullUrl, pNetworkParams, ref szResponse);
 							}
 							if (bRc == false)
 							{
@@ -591,7 +591,7 @@ namespace FenbeRex.AgentWorker.Network
 			return bRc;
 		}
 
-		public bool GetMsgRemoteAccess(CurrentServerRDSConf m_pFenbeRexServerConf, string ServletName, 
+		public bool GetMsgRemoteAccess(CurrentServerRDSConf pFenbeRexServerConf, string ServletName, 
 			string szRemoteControlStatus, ref string szResponse)
 		{
 			Log4cplus.DEBUG_LogMessage("Enter");
@@ -601,7 +601,7 @@ namespace FenbeRex.AgentWorker.Network
 			try
 			{
 				HttpGetAndPostMethods pHttpPostReq = new HttpGetAndPostMethods();
-				loginInformationType m_LoginInformationType = null;
+				loginInformationType pLoginInformation = null;
 				MessageFunctions pMessageFunctions = CSingleton<MessageFunctions>.CreateInstance();
 				bRc = pMessageFunctions.Init();
 				if (bRc == false)
@@ -612,9 +612,9 @@ namespace FenbeRex.AgentWorker.Network
 				}
 				else
 				{
-					m_LoginInformationType = pMessageFunctions.LoginInformationType;
+					pLoginInformation = pMessageFunctions.LoginInformationType;
 					string szSenderIdEncoded = string.Empty;
-					szSenderIdEncoded = Uri.EscapeDataString(m_LoginInformationType.SenderID);
+					szSenderIdEncoded = Uri.EscapeDataString(pLoginInformation.SenderID);
 					if(string.IsNullOrEmpty(szSenderIdEncoded))
 					{
 						string szSysMsgPlusErrMsg = string.Format(
@@ -623,12 +623,12 @@ namespace FenbeRex.AgentWorker.Network
 					}
 					else
 					{
-						szGetCommand = m_pFenbeRexServerConf.CurrentParameters.URL;
+						szGetCommand = pFenbeRexServerConf.CurrentParameters.URL;
 						szGetCommand += string.Format("/{0}?agentMsg={1}&msg={2}",
 							ServletName, szSenderIdEncoded, szRemoteControlStatus);
 
 						Log4cplus.INFO_LogMessage(string.Format("Info: GetRequest, Url {0}", szGetCommand));
-						bRc = pHttpPostReq.GetRequest(szGetCommand, m_pFenbeRexServerConf.CurrentParameters, ref szResponseCommand);
+						bRc = pHttpPostReq.GetRequest(szGetCommand, pFenbeRexServerConf.CurrentParameters, ref szResponseCommand);
 						szResponse = szResponseCommand;
 					}
 				}
