@@ -597,7 +597,6 @@ namespace FenbeRex.AgentWorker.Network
 			Log4cplus.DEBUG_LogMessage("Enter");
 			bool bRc = true;
 			string szGetCommand = string.Empty;
-			string szResponseCommand = string.Empty;
 			try
 			{
 				HttpGetAndPostMethods pHttpPostReq = new HttpGetAndPostMethods();
@@ -628,8 +627,7 @@ namespace FenbeRex.AgentWorker.Network
 							ServletName, szSenderIdEncoded, szRemoteControlStatus);
 
 						Log4cplus.INFO_LogMessage(string.Format("Info: GetRequest, Url {0}", szGetCommand));
-						bRc = pHttpPostReq.GetRequest(szGetCommand, pFenbeRexServerConf.CurrentParameters, ref szResponseCommand);
-						szResponse = szResponseCommand;
+						bRc = pHttpPostReq.GetRequest(szGetCommand, pFenbeRexServerConf.CurrentParameters, ref szResponse);
 					}
 				}
 			}
