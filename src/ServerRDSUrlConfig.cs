@@ -49,7 +49,7 @@ namespace FenbeRex.AgentWorker.Network
                         // With no proxy address, the proxy fields are cleared, so the getters give
                         // null and port 0 rather than a leftover port.
                         if (string.IsNullOrEmpty(m_CurrentServerRDSConf.CurrentParameters.ProxyAddress) || m_CurrentServerRDSConf.CurrentParameters.ProxyAddress.Length < 1 ||
-                            (m_CurrentServerRDSConf.CurrentParameters.ProxyPort <= 0 || m_CurrentServerRDSConf.CurrentParameters.ProxyPort > 65535))
+                            (m_CurrentServerRDSConf.CurrentParameters.ProxyPort <= 0 || m_CurrentServerRDSConf.CurrentParameters.ProxyPort > System.Net.IPEndPoint.MaxPort))
                         {
                             m_CurrentServerRDSConf.CurrentParameters.ProxyAddress = null;
                             m_CurrentServerRDSConf.CurrentParameters.ProxyPort = 0;
@@ -111,7 +111,7 @@ namespace FenbeRex.AgentWorker.Network
                         }
 
                         if (string.IsNullOrEmpty(m_CurrentServerRDSConf.CurrentParameters.ProxyAddress) || m_CurrentServerRDSConf.CurrentParameters.ProxyAddress.Length < 1 ||
-                            (m_CurrentServerRDSConf.CurrentParameters.ProxyPort <= 0 || m_CurrentServerRDSConf.CurrentParameters.ProxyPort > 65535))
+                            (m_CurrentServerRDSConf.CurrentParameters.ProxyPort <= 0 || m_CurrentServerRDSConf.CurrentParameters.ProxyPort > System.Net.IPEndPoint.MaxPort))
                         {
                             m_CurrentServerRDSConf.CurrentParameters.ProxyAddress = null;
                             m_CurrentServerRDSConf.CurrentParameters.ProxyPort = 0;
